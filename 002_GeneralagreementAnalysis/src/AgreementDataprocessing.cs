@@ -53,9 +53,9 @@ namespace General_agreement_Analysis
                         byte[] datalengthBytes = new byte[4] { 0, 0, 0, 0 };
                         for (int i = 0; i < datalengthBytes.Length; i++)
                         {
-                            // The 4 length bytes are copied in wire order and read in host byte
-                            // order.
-                            datalengthBytes[i] = inputbuffer[i + 2];
+                            // The 4 length bytes are copied in reverse, so the field is read
+                            // high byte first, as in the type-1 branch.
+                            datalengthBytes[i] = inputbuffer[5 - i];
                         }
                         int datalengthint16 = BitConverter.ToInt32(datalengthBytes, 0);
                         datalength = datalengthint16 + 7;
