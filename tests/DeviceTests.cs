@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using DaldeDor;
+using General_agreement_Analysis;
 using Xunit;
 
 // Silabser against the meter stand-in (stubs/device) in a registry store of the test's own; run
@@ -121,5 +122,39 @@ public class DeviceTests
         silabser.OpenDev("COM8");
         Assert.False(silabser.IsConnect);
         Assert.Empty(silabser.ComList);
+    }
+
+    [Fact]
+    public void The_program_connects_sends_typed_commands_and_reports_PullOut()
+    {
+        Device("plug", "COM9");
+        string exe = Path.Combine(Stubs, "../001_DaldeDor/bin/Debug/net48/DaldeDor.exe");
+        ProcessStartInfo start = new ProcessStartInfo("mono", exe) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Store;
+        using (Process program = Process.Start(start))
+        using (FileStream meter = new FileStream("COM9.meter", FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+        {
+            Func<string> line = () =>
+            {
+                Task<string> read = program.StandardOutput.ReadLineAsync();
+                Assert.True(read.Wait(10000));
+                return read.Result;
+            };
+            Assert.Equal("Connected on COM9", line());
+
+            program.StandardInput.WriteLine("GetHOLD_short");
+            program.StandardInput.Flush();
+            Assert.Equal(new MeterCMD().GetHOLD_short, ReadMeter(meter, 10));
+            Assert.Equal("Sent D5 02 00 00 00 03 90 00 00 0D ", line());
+
+            program.StandardInput.WriteLine("GetNothing");
+            program.StandardInput.Flush();
+            Assert.Equal("Unknown command: GetNothing", line());
+
+            Device("unplug");
+            Assert.Equal("PullOut", line());
+            program.StandardInput.Close();
+            Assert.True(program.WaitForExit(10000));
+        }
     }
 }

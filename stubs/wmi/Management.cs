@@ -83,7 +83,15 @@ namespace System.Management
                 while (true)
                 {
                     Thread.Sleep(query.WithinInterval);
-                    HashSet<string> now = Devices();
+                    HashSet<string> now;
+                    try
+                    {
+                        now = Devices();
+                    }
+                    catch (NullReferenceException)
+                    {
+                        continue; // Mono's registry throws for a key removed while it is read: poll again
+                    }
                     IEnumerable<string> changed = query.EventClassName == "__InstanceCreationEvent" ? now.Except(known) : known.Except(now);
                     foreach (string device in changed.ToList())
                         Raise(device);
