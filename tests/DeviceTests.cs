@@ -11,7 +11,7 @@ using DaldeDor;
 using General_agreement_Analysis;
 using Xunit;
 
-// Silabser against the meter stand-in (stubs/device) in a registry store of the test's own; run
+// Silabser and the program against the meter stand-in (stubs/device) in a registry store of the test's own; run
 // under stubs/run, which puts the advapi32 and modem-line stand-ins in place.
 public class DeviceTests
 {

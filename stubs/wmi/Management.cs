@@ -122,7 +122,7 @@ namespace System.Management
                     return devices;
                 foreach (string device in usb.GetSubKeyNames())
                     using (RegistryKey instances = usb.OpenSubKey(device))
-                        foreach (string instance in instances == null ? new string[0] : instances.GetSubKeyNames())
+                        foreach (string instance in instances.GetSubKeyNames())
                             devices.Add(("USB\\" + device + "\\" + instance).ToUpperInvariant());
             }
             return devices;
