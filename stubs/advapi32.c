@@ -3,12 +3,15 @@
  * HKEY_LOCAL_MACHINE is the folder $MONO_REGISTRY_PATH (else /etc/mono/registry)/LocalMachine/<key
  * path lower-cased, \ as />, its values in values.xml there. Built into libadvapi32.so by stubs/run. */
 #include <ctype.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
 
-#define HKEY_LOCAL_MACHINE 0x80000002u
+/* a key handle is pointer-sized, as on Windows, and the predefined keys are sign-extended to it */
+typedef void *HKEY;
+#define HKEY_LOCAL_MACHINE ((HKEY)(intptr_t)(int32_t)0x80000002)
 #define ERROR_SUCCESS 0
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_MORE_DATA 234
@@ -18,7 +21,7 @@
 /* the folder of each open key, its handle its index + 1; Silabsers' watcher threads share it */
 static char *keys[MAX_KEYS];
 
-int RegOpenKeyA(unsigned int hKey, const char *subKey, int *result)
+int RegOpenKeyA(HKEY hKey, const char *subKey, HKEY *result)
 {
     const char *store = getenv("MONO_REGISTRY_PATH");
     char path[4096];
@@ -32,19 +35,20 @@ int RegOpenKeyA(unsigned int hKey, const char *subKey, int *result)
     char *key = strdup(path);
     for (int i = 0; i < MAX_KEYS; i++)
         if (__sync_bool_compare_and_swap(&keys[i], NULL, key)) {
-            *result = i + 1;
+            *result = (HKEY)(intptr_t)(i + 1);
             return ERROR_SUCCESS;
         }
     free(key);
     return ERROR_FILE_NOT_FOUND;
 }
 
-int RegCloseKey(int hKey)
+int RegCloseKey(HKEY hKey)
 {
-    if (hKey < 1 || hKey > MAX_KEYS || !keys[hKey - 1])
+    intptr_t key = (intptr_t)hKey;
+    if (key < 1 || key > MAX_KEYS || !keys[key - 1])
         return ERROR_FILE_NOT_FOUND;
-    free(keys[hKey - 1]);
-    keys[hKey - 1] = NULL;
+    free(keys[key - 1]);
+    keys[key - 1] = NULL;
     return ERROR_SUCCESS;
 }
 
@@ -72,12 +76,13 @@ static int unescape(const char *from, const char *to, char *out, int size)
 
 /* Gives the index-th value of the key: its name, and its data as a string whose length counts
  * the terminating NUL, as Windows gives for REG_SZ. */
-int RegEnumValueA(int hKey, int index, char *name, int *nameLength, int reserved, int type, char *data, int *dataLength)
+int RegEnumValueA(HKEY hKey, int index, char *name, int *nameLength, int *reserved, int *type, char *data, int *dataLength)
 {
     char path[4200], text[65536];
-    if (hKey < 1 || hKey > MAX_KEYS || !keys[hKey - 1])
+    intptr_t key = (intptr_t)hKey;
+    if (key < 1 || key > MAX_KEYS || !keys[key - 1])
         return ERROR_FILE_NOT_FOUND;
-    snprintf(path, sizeof path, "%s/values.xml", keys[hKey - 1]);
+    snprintf(path, sizeof path, "%s/values.xml", keys[key - 1]);
     FILE *file = fopen(path, "r");
     if (!file)
         return ERROR_NO_MORE_ITEMS;

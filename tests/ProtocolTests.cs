@@ -50,6 +50,9 @@ public class ProtocolTests
         Assert.Equal(new[] { 9, 9 }, Decode(new byte[] { 0x01, 0x02 }.Concat(good).ToArray(), good).Select(f => f.LogGroupCount));
         Assert.Equal(9, Decode(badEnd, good, good).First().LogGroupCount);
         Assert.Equal(9, Decode(impossible, good).Single().LogGroupCount);
+        // with nothing after, the frame behind noise or a bad end byte is raised at once
+        Assert.Equal(9, Decode(new byte[] { 0x01, 0x02 }.Concat(good).ToArray()).Single().LogGroupCount);
+        Assert.Equal(9, Decode(badEnd.Concat(good).ToArray()).Single().LogGroupCount);
     }
 
     [Fact]
@@ -106,6 +109,12 @@ public class ProtocolTests
 
         Assert.Equal(new[] { "12", "-OL", "+OL", "OL", "----", "" },
             Decode(Frame(payload)).Single().MeterDatalist.Select(r => r.ShowValue));
+
+        // like positive ones, negative readings and zero are cut toward zero, whatever the decimals
+        payload = new byte[] { 0xC3, 0x01, 0x01, 0x04, 0x05, 0x00, 0x00, 0x00 }
+            .Concat(Record(-12.3f, 0)).Concat(Record(-12f, 0)).Concat(Record(0f, 0)).Concat(Record(0f, 2)).ToArray();
+        Assert.Equal(new[] { "-12", "-12", "0", "0.00" },
+            Decode(Frame(payload)).Single().MeterDatalist.Select(r => r.ShowValue));
     }
 
     [Fact]
@@ -115,13 +124,25 @@ public class ProtocolTests
         Assert.Equal(3, Decode(Frame(0xB0, 0x03)).Single().LogGroupCount);
 
         byte[] info = new byte[] { 0xB1 }
-            .Concat(BitConverter.GetBytes(86400)).Concat(BitConverter.GetBytes(1000)).Concat(BitConverter.GetBytes(42))
+            .Concat(BitConverter.GetBytes(1782864000)).Concat(BitConverter.GetBytes(1000)).Concat(BitConverter.GetBytes(42))
             .Concat(new byte[] { 0x00, 0x02, 0x0A })
             .Concat(new byte[] { 0x1A, 0x26 }).Concat(BitConverter.GetBytes(30f)).Concat(BitConverter.GetBytes(1f))
             .Concat(new byte[] { 0x1C, 0x2B }).Concat(BitConverter.GetBytes(90f)).Concat(BitConverter.GetBytes(10f)).ToArray();
-        LogGroupInformation group = Decode(Frame(info)).Single().LogInformation;
-
-        Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), group.StartDate);
+        // a start in summer time, in a zone whose offset then differs from its 1970 one
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        LogGroupInformation group;
+        try
+        {
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            CultureInfo.CurrentCulture.ClearCachedData();
+            group = Decode(Frame(info)).Single().LogInformation;
+            Assert.Equal(new DateTime(2026, 7, 1, 2, 0, 0), group.StartDate);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            CultureInfo.CurrentCulture.ClearCachedData();
+        }
         Assert.Equal(1000, group.SamplingRate);
         Assert.Equal(42, group.DataCount);
         Assert.Equal(2, group.TypeNumber);

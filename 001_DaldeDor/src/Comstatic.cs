@@ -12,13 +12,13 @@ namespace DaldeDor
     class Comstatic
     {
         [DllImport("advapi32.dll", SetLastError = true, EntryPoint = "RegCloseKey", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        static extern int RegCloseKey(int hKey);
+        static extern int RegCloseKey(IntPtr hKey);
 
         [DllImport("advapi32.dll", SetLastError = true, EntryPoint = "RegOpenKeyA", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        static extern int RegOpenKey(uint hKey, string lpSubKey, ref int phkResult);
+        static extern int RegOpenKey(IntPtr hKey, string lpSubKey, ref IntPtr phkResult);
 
         [DllImport("advapi32.dll", SetLastError = true, EntryPoint = "RegEnumValueA", CharSet = CharSet.Ansi, ExactSpelling = true)]
-        static extern int RegEnumValue(int hKey, int dwIndex, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpValueName, ref int lpcbValueName, int lpReserved, int lpType, [MarshalAs(UnmanagedType.VBByRefStr)]ref string lpData, ref int lpcbData);
+        static extern int RegEnumValue(IntPtr hKey, int dwIndex, [MarshalAs(UnmanagedType.VBByRefStr)] ref string lpValueName, ref int lpcbValueName, IntPtr lpReserved, IntPtr lpType, [MarshalAs(UnmanagedType.VBByRefStr)]ref string lpData, ref int lpcbData);
 
         /// <summary>
         /// Returns the COM names listed under HKLM\Hardware\DEVICEMAP\SERIALCOMM. It returns an
@@ -33,8 +33,9 @@ namespace DaldeDor
           int HKEY_LOCAL_MACHINE = unchecked((int)0x80000002);
           int ERROR_SUCCESS = 0;
           int ERROR_NO_MORE_ITEMS = 259;
-          int hKey = -1;
-          int result = RegOpenKey((uint)HKEY_LOCAL_MACHINE, "Hardware\\DEVICEMAP\\SERIALCOMM", ref hKey);
+          IntPtr hKey = IntPtr.Zero;
+          // new IntPtr(int) sign-extends the predefined key to a pointer-sized handle, as Windows expects.
+          int result = RegOpenKey(new IntPtr(HKEY_LOCAL_MACHINE), "Hardware\\DEVICEMAP\\SERIALCOMM", ref hKey);
 
           try
           {
@@ -51,7 +52,7 @@ namespace DaldeDor
 
                       // Only ERROR_NO_MORE_ITEMS ends the loop. Any other return code still goes
                       // on to the data check.
-                      if (RegEnumValue(hKey, index, ref lpValueName, ref lpcbValueName, 0, 0, ref lpData, ref lpDataBufferSize) != ERROR_NO_MORE_ITEMS)
+                      if (RegEnumValue(hKey, index, ref lpValueName, ref lpcbValueName, IntPtr.Zero, IntPtr.Zero, ref lpData, ref lpDataBufferSize) != ERROR_NO_MORE_ITEMS)
                       {
                           if (lpDataBufferSize > 0)
                           {

@@ -444,8 +444,8 @@ namespace DaldeDor
         /// <summary>
         /// Walks
         /// HKLM\SYSTEM\CurrentControlSet\Enum\USB\VID_xxxx&amp;PID_xxxx\&lt;instance&gt;\Device
-        /// Parameters\PortName. Each instance key adds one name, which is why InitPort checks the
-        /// result against the ports actually present.
+        /// Parameters\PortName. Each instance key with Device Parameters adds one name, which is
+        /// why InitPort checks the result against the ports actually present.
         /// </summary>
         private static List<string> ComPortNames(string VID, string PID)
          {
@@ -478,6 +478,7 @@ namespace DaldeDor
                                  {
                                      RegistryKey APDeviceSunKeyT = TPDeviceSunKeyT.OpenSubKey(l);
                                      RegistryKey APDeviceSunKeyT1 = APDeviceSunKeyT.OpenSubKey("Device Parameters");
+                                     if (APDeviceSunKeyT1 != null)
                                          comports.Add((string)APDeviceSunKeyT1.GetValue("PortName"));
                                  }
                              }

@@ -60,10 +60,14 @@ namespace General_agreement_Analysis
                         int datalengthint16 = BitConverter.ToInt32(datalengthBytes, 0);
                         datalength = datalengthint16 + 7;
                     }
+                    else
+                    {
+                        datalength = 0;
+                    }
 
                     int minlength = inputbuffer[1] == 2 ? 7 : 5;
-                    // A negative or too-small length can never be framed, so the whole buffer is
-                    // dropped to resynchronise.
+                    // A negative or too-small length, or an unknown type byte, can never be
+                    // framed, so the whole buffer is dropped to resynchronise.
                     if (datalength > 0 && datalength >= minlength)
                     {
                         // If the frame is incomplete, the bytes stay buffered until a later
@@ -72,10 +76,11 @@ namespace General_agreement_Analysis
                         {
                             // If the byte where 0x0D should be is something else, all but that
                             // last byte are dropped. That byte is kept as a possible new start,
-                            // and scanning resumes on the next addData.
+                            // and scanning resumes at once.
                             if (inputbuffer[datalength - 1] != dataEndByte1)     //因为循环的问题导致错误
                             {
                                 inputbuffer.RemoveRange(0, datalength - 1);
+                                dataprocessing();
                                 return;
                             }
                             //校验成功;
@@ -98,12 +103,12 @@ namespace General_agreement_Analysis
                 }
                 else
                 {
-                    // Discards leading noise up to the next 0xD5; the frame itself is parsed on
-                    // the next addData.
+                    // Discards leading noise up to the next 0xD5, then parses the frame there.
                     while (inputbuffer.Count > 0 && inputbuffer[0] != dataStartByte)
                     {
                         inputbuffer.RemoveAt(0);
                     }
+                    dataprocessing();
                 }
             }
         }

@@ -244,15 +244,15 @@ namespace General_agreement_Analysis
 
         /// <summary>
         /// Appending seven zeros multiplies the seconds by 10^7, giving 100 ns ticks; for example
-        /// "60" becomes 600000000 ticks, which is 60 s. The 1970 base is converted to local time
-        /// first, so the result is local.
+        /// "60" becomes 600000000 ticks, which is 60 s. The UTC time is converted to local time
+        /// with the offset at that date, so the result is local.
         /// </summary>
         private DateTime GetTime(string timeStamp)
         {
-            DateTime dtStart =TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));    
+            DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             long lTime = long.Parse(timeStamp + "0000000");    
             TimeSpan toNow = new TimeSpan(lTime);    
-            return dtStart.Add(toNow);    
+            return dtStart.Add(toNow).ToLocalTime();    
             
         }
     }

@@ -77,9 +77,9 @@ namespace General_agreement_Analysis
                 if (pointCount == 0)
                 {
                     oString = "0";
-                    // With no decimals, 0.5 is always subtracted whatever the sign; for example
-                    // 12.7 becomes 12.2 and is shown as "12".
-                    showvalue = (value - 0.5).ToString(oString);
+                    // With no decimals, 0.5 is moved toward zero before ToString rounds; for
+                    // example 12.7 becomes 12.2 and is shown as "12", and -12.3 is shown as "-12".
+                    showvalue = (value > 0 ? value - 0.5 : value < 0 ? value + 0.5 : value).ToString(oString);
                 }
                 else
                 {
@@ -97,14 +97,18 @@ namespace General_agreement_Analysis
 
                     // Half of the last shown digit is moved toward zero before ToString rounds.
                     // For 2 decimals, 1.237 − 0.005 = 1.232 shows as "1.23", and −1.237 + 0.005
-                    // shows as "-1.23".
+                    // shows as "-1.23". Zero is not moved, so it shows as "0.00".
                     if (value > 0)
                     {
                         showvalue = (value - x).ToString(oString);
                     }
-                    else
+                    else if (value < 0)
                     {
                         showvalue = (value + x).ToString(oString);
+                    }
+                    else
+                    {
+                        showvalue = value.ToString(oString);
                     }
                 }
             }
