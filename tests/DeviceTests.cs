@@ -128,7 +128,7 @@ public class DeviceTests
     public void The_program_connects_sends_typed_commands_and_reports_PullOut()
     {
         Device("plug", "COM9");
-        string exe = Path.Combine(Stubs, "../001_DaldeDor/bin/Debug/net48/DaldeDor.exe");
+        string exe = Path.Combine(Stubs, "../DaldeDor/bin/Debug/net48/DaldeDor.exe");
         ProcessStartInfo start = new ProcessStartInfo("mono", exe) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
         start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Store;
         using (Process program = Process.Start(start))
