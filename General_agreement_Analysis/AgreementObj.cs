@@ -1,312 +1,288 @@
-using System.ComponentModel;
+using System;
+using System.Collections.Generic;
 
 namespace General_agreement_Analysis
 {
     /// <summary>
-    /// Command codes found in the byte right after the frame header, and used in the MeterCMD
-    /// frames.
+    /// Decodes one complete frame as handed over by AgreementDataprocessing. How the payload is
+    /// read depends on the command byte.
     /// </summary>
-    public enum Enum_CMD                                                 //命令表
+    public class AgreementObj
     {
-        None = 0,
-        Real = 0xC3,
-        Battery = 0xC5,
-        HOLD = 0x90,
-        MaxMin = 0x91,
-        VEL_TEMP_TYPE_K = 0xA2,
-        Backlight = 0xA3,
-        UP = 0xA4,
-        Down = 0xA5,
-        Sound = 0xA6,
-        PowerOff = 0xA7,
-        DeviceName = 0xAC,
-        DeviceSerialNumber = 0xAE,
-        DeviceVersion = 0xAF,
-        LogGroupAll = 0xB0,
-        LogGroupInfo = 0xB1,
-        LogGroupData = 0xB2,
-        LogClear = 0xB3,
-        Buzz = 0xB4,
-        StorageFull = 0xB5,
-       
-        Max = 0xB6,
+        private Enum_CMD cmd;                       //命令
+        public Enum_CMD CMD
+        {
+            get { return cmd; }
+        }
+        private Enum_Gear gear;                     //档位代码
+        public Enum_Gear Gear { get { return gear; } }
 
-        Light = 0xB7,
+        private byte showCount;
+        public byte ShowCount
+        {
+            get { return showCount; }
+        }
 
-        Mode = 0xB8,
+        private byte dataCount;
+        public byte DataCount
+        {
+            get { return dataCount;  }
+        }
+        private byte dataSize;
+        public byte DataSize
+        {
+            get { return dataSize; }
+        }
+        private Enum_GlobaMark globalMark;          //全局标志
+        public Enum_GlobaMark GlobalMark { get { return globalMark; } }
+        private byte userType;
+        public byte UserType
+        {
+            get { return userType; }
+        }
 
-        Rang = 0xBB,
+        private byte[] mData;                                      //完整数据
+        public byte[] MData
+        {
+            get { return mData; }
+        }
 
-        INRUSH = 0xBC,
+        private List<MeterAllDataShow> meterDatalist = new List<MeterAllDataShow>();
+        public List<MeterAllDataShow> MeterDatalist
+        {
+            get { return meterDatalist; }
+        }
 
-        Calibration = 0xBD,
-    }
+        private int loggroupcount;
+        public int LogGroupCount
+        {
+            get { return loggroupcount; }
+        }
 
-    public enum Enum_Gear                    //档位
-    {
-        [Description("")]
-        None = 0,
-        [Description("CH_DCV")]
-        CH_DCV = 1,
-        [Description("CH_OHM_BZ_DIO_CAP")]
-        CH_OHM_BZ_DIO_CAP = 2,
-        [Description("CH_HZ")]
-        CH_HZ = 3,
-        [Description("CH_TYPE_K")]
-        CH_TYPE_K = 4,
-        [Description("CH_10A")]
-        CH_10A = 5,
-        [Description("CH_MA")]
-        CH_MA = 6,
-        [Description("CH_UA")]
-        CH_UA = 7,
-        [Description("CH_FLEXIBLE_COIL")]
-        CH_FLEXIBLE_COIL = 8,
-        [Description("CH_ACV")]
-        CH_ACV = 9,
-    }
+        private DateTime dt;
+        public DateTime DataTime
+        {
+            get { return dt; }
+            set { dt = value; }
+        }
+        private LogGroupInformation loginformation;
+        public LogGroupInformation LogInformation { get { return loginformation; } }
 
-    /// <summary>
-    /// Only the value 1 is named; other bytes cast through unchanged.
-    /// </summary>
-    public enum Enum_GlobaMark
-    {
-        [Description("")]
-        None = 0,
-        [Description("HOLD")]
-        Max = 1,
-    }
-    /// <summary>
-    /// The byte values skip numbers (13, 14, 17–23, 37), so casts of those bytes have no
-    /// description text.
-    /// </summary>
-    public enum Enum_FunMark
-    {
-        [Description("")]
-        None = 0,
-        [Description("Auto")]
-        A = 1,
-        [Description("Rel")]
-        B = 2,
-        [Description("Max")]
-        C = 3,
-        [Description("Min")]
-        D = 4,
-        [Description("Pmax")]
-        E = 5,
-        [Description("Pmin")]
-        F = 6,
-        [Description("G")]
-        G = 7,
-        [Description("H")]
-        H = 8,
-        [Description("I")]
-        I = 9,
-        [Description("Notice")]
-        J = 10,
-        [Description("Time")]
-        K = 11,
-        [Description("Δ")]
-        Biao = 12,
-        [Description("Fast")]
-        Fast = 15,
-        [Description("Slow")]
-        Slow = 16,
-        [Description("TypeK")]
-        TypeK = 24,
-        [Description("Him")]
-        Himd = 25,
-        [Description("Val")]
-        Val = 26,
-        [Description("Light")]
-        Light = 27,
-        [Description("Humd")]
-        HumdOnly = 28,
-        [Description("Flow")]
-        Flow = 29,
-        [Description("Area")]
-        Area = 30,
-        [Description("T Temp")]
-        T_Temp = 31,
-        [Description("IR Temp")]
-        IR_Temp = 32,
-        [Description("L")]
-        Color_L = 33,
-        [Description("a")]
-        Color_A = 34,
-        [Description("b")]
-        Color_B = 35,
-        [Description("Dif")]
-        Color_Dif = 36,
-        [Description("DIF")]
-        Dif = 38,
-    }
-    /// <summary>
-    /// DC and AC codes can share a display text (for example KV); the enum value, not the text,
-    /// tells them apart.
-    /// </summary>
-    public enum Enum_Unit                  //单位标记
-    {
-        [Description("")]
-        None = 0,
-        [Description("KV")]
-        KV_DC = 1,
-        [Description("V")]
-        V_DC = 2,
-        [Description("mV")]
-        mV_DC = 3,
-        [Description("A")]
-        A_DC = 4,
-        [Description("mA")]
-        mA_DC = 5,
-        [Description("μA")]
-        μA_DC = 6,
-        [Description("KV")]
-        KV_AC = 7,
-        [Description("V")]
-        V_AC = 8,
-        [Description("mV")]
-        mV_AC = 9,
-        [Description("A~")]
-        A_AC = 10,
-        [Description("mA~")]
-        mA_AC = 11,
-        [Description("μA~")]
-        μA_AC = 12,
-        [Description("kV AC+DC")]
-        KV_ACDC = 13,
-        [Description("V AC+DC")]
-        V_ACDC = 14,
-        [Description("mV AC+DC")]
-        mV_ACDC = 15,
-        [Description("A AC+DC")]
-        A_ACDC = 16,
-        [Description("mA AC+DC")]
-        mA_ACDC = 17,
-        [Description("μA AC+DC")]
-        μA_ACDC = 18,
-        [Description("MHz")]
-        MHz = 19,
-        [Description("KHz")]
-        KHz = 20,
-        [Description("Hz")]
-        Hz = 21,
-        [Description("MΩ")]
-        MΩ = 22,
-        [Description("KΩ")]
-        KΩ = 23,
-        [Description("Ω")]
-        Ω = 24,
-        [Description("F")]
-        F = 25,
-        [Description("mF")]
-        mF = 26,
-        [Description("uF")]
-        uF = 27,
-        [Description("nF")]
-        nF = 28,
-        [Description("pF")]
-        pF = 29,
-        [Description("%")]
-        Sign = 30,
-        [Description("S")]
-        S = 31,
-        [Description("@")]
-        At = 32,
-        [Description("E")]
-        E = 33,
-        [Description("°C")]
-        Temp_C = 34,
-        [Description("°F")]
-        Temp_F = 35,
-        [Description("K")]
-        Temp_K = 36,
-        [Description("VDF")]
-        VFD = 37,
-        [Description("m/s")]
-        Speed_ms = 38,
-        [Description("km/h")]
-        Speed_kmh = 39,
-        [Description("ft/min")]
-        Speed_ftmin = 40,
-        [Description("MPH")]
-        Speed_mph = 41,
-        [Description("knots")]
-        Speed_knots = 42,
-        [Description("%RH")]
-        Humidity = 43,
-        [Description("dBA")]
-        Noise_dba = 44,
-        [Description("dbC")]
-        Noise_dbc = 45,
-        [Description("kPa")]
-        Pressure = 46,
-        [Description("ms")]
-        ms = 47,
-        [Description("Lux")]
-        Lux = 48,
-        [Description("Fc")]
-        Fc = 49,
-        [Description("CMM")]
-        CMM = 50,
-        [Description("CFM")]
-        CFM = 51,
-        [Description("cm²")]
-        CM2 = 52,
-        [Description("ft²")]
-        Ft2 = 53,
-        [Description("in²")]
-        in2 = 54,
-        [Description("KW/h")]
-        KWH = 55,
-        [Description("PF")]
-        KWF = 56,
-        [Description("THD")]
-        THD = 57,
-        [Description("||||")]
-        Ramp = 58,
-        [Description("KW")]
-        ActivePower = 59,
-        [Description("kVA")]
-        ApparentPower = 60,
-        [Description("%TPM")]
-        TPM = 61,
-        [Description("CD")]
-        Illumination = 66,
-        [Description("bar")]
-        Bar = 67,
-        [Description("ozin²")]
-        Ozin = 68,
-        [Description("psi")]
-        Psi = 69,
-        [Description("inHg")]
-        InHg = 70,
-        [Description("mbar")]
-        Mbar = 71,
-        [Description("mmHg")]
-        MmHg = 72,
-        [Description("kgcm²")]
-        Kgcm = 73,
-        [Description("inH₂O")]
-        Inwater = 74,
-        [Description("ftH₂O")]
-        Ftwater = 75,
-        [Description("cmH₂O")]
-        Cmwater = 76,
+        public AgreementObj(byte[] bytes)
+        {
+            mData = bytes;
+
+            // Offset of the command byte: 4 after a type-1 header (start, type, 2 length bytes), 6
+            // after a type-2 header (start, type, 4 length bytes).
+            int offset = 0;
+            if (bytes[1] == 0x01)
+            {
+                offset = 4;
+            }
+            else if (bytes[1] == 0x02)
+            {
+                offset = 6;
+            }
+
+            cmd = (Enum_CMD)bytes[offset];
+
+            if (cmd == Enum_CMD.LogGroupAll)         //记录组数量
+            {
+                if (offset + 1 < bytes.Length)
+                {
+                    loggroupcount = bytes[offset + 1];  //记录组组号
+                }
+            }
+            else if (cmd == Enum_CMD.LogGroupData)  //记录组数据
+            {
+                List<byte> temp = new List<byte>();
+                temp.AddRange(bytes);
+                // Drops the 6-byte type-2 header plus the command byte; only the type-2 layout is
+                // assumed here.
+                temp.RemoveRange(0, Math.Min(7, temp.Count));
+
+                //以协议中的数据args7为单位进行拆分数据包，再用数据包里面的个数进行拆分。得到每一组数据的Byte[](args7+1)
+
+                while (temp.Count > 5)
+                {
+                    byte[] data = new byte[5];
+                    temp.CopyTo(0, data, 0, data.Length);
+                    MeterAllDataShow meterpack = new MeterAllDataShow(data, cmd);
+                    meterDatalist.Add(meterpack);
+
+                    temp.RemoveRange(0, 5);
+                }
+
+
+            }
+            else if (cmd == Enum_CMD.LogGroupInfo)   //记录组信息
+            {
+                // Copies from the command byte up to, but not including, the end byte;
+                // LogGroupInformation therefore starts reading at index 1.
+                byte[] temp = new byte[bytes.Length - offset - 1];
+                Array.Copy(bytes, offset, temp, 0, temp.Length);
+                loginformation = new LogGroupInformation(temp);
+            }
+            else
+            {
+                // Reads need bytes up to offset + 5 (gear through global mark), so shorter frames
+                // leave every field at its default.
+                if (bytes.Length <= offset + 5)
+                {
+                    return;
+                }
+                offset = offset + 1;
+                gear = (Enum_Gear)bytes[offset];            //获取档位
+
+                offset = offset + 1;
+                showCount = bytes[offset];                //显示的个数:默认一个
+
+
+                offset = offset + 1;
+                dataCount = bytes[offset];           //数据只数
+
+                offset = offset + 1;
+                dataSize = bytes[offset];                   //每个数据长度;
+
+                offset = offset + 1;
+                //全局标识
+                globalMark = (Enum_GlobaMark)bytes[offset];
+
+                // Skips the global-mark byte and two function bytes. In a type-2 frame the records
+                // start at index 14, and record i starts at 14 + i * DataSize.
+                offset = offset + 3;                          //跨过两个功能位。进入数据位
+
+                for (int i = 0; i <= dataCount - 1; i++)
+                {
+                    int tempsardIndex = offset + i * dataSize;
+                    int tempendIndex = tempsardIndex + dataSize;
+                    // Records shorter than 5 bytes cannot hold the float and point byte, and a
+                    // record running past the frame stops the loop. Records already added are
+                    // kept.
+                    if (dataSize < 5 || tempendIndex > bytes.Length)
+                    {
+                        break;
+                    }
+                    byte[] data = new byte[dataSize];
+                    Array.Copy(bytes, tempsardIndex, data, 0, dataSize);
+                    MeterAllDataShow meterpack = new MeterAllDataShow(data, cmd);
+                    meterDatalist.Add(meterpack);
+                }
+            }
+        }
     }
 
     /// <summary>
-    /// Values 3 and 4 match the Max and Min codes of Enum_FunMark.
+    /// Header of one stored log group: start time, sampling interval, sample count and the list of
+    /// channel types.
     /// </summary>
-    public enum Enum_OtherMark
+    public class LogGroupInformation
     {
-        [Description("")]
-        None = 0,
-        [Description("Max")]
-        Max = 3,
-        [Description("Min")]
-        Min = 4,
-        [Description("Avg")]
-        Avg = 17,
+        private DateTime startdate;
+        public DateTime StartDate { get { return startdate; } }
+
+        private int samplingrate;
+        public int SamplingRate { get { return samplingrate; } }
+
+        private int datacount;
+        public int DataCount { get { return datacount; } }
+
+        private byte typenumber;
+        public byte TypeNumber { get { return typenumber; } }
+
+        private byte typelength;
+
+        private List<LogDataType> typelist = new List<LogDataType>();
+        public List<LogDataType> Type { get{return typelist;}}
+
+        public LogGroupInformation(byte[] bytes)
+        {
+            // Any read past the end of the array is caught and printed. Fields decoded before the
+            // failure keep their values; the rest stay at their defaults.
+            try
+            {
+                int offset = 1;   //跨过起始位
+
+                // Start time is a 4-byte count of seconds since 1970, read in host byte order.
+                int strat = BitConverter.ToInt32(bytes, offset);              //UTC时间转字符串；
+                startdate = this.GetTime(strat.ToString());                   //UTC转本地时间
+                offset = offset + 4;
+
+                samplingrate = BitConverter.ToInt32(bytes, offset);           //采样率 毫秒
+                offset = offset + 4;
+
+                datacount = BitConverter.ToInt32(bytes, offset);             //记录有效数据个数
+                // Moves past the 4 count bytes plus one more byte that is not decoded.
+                offset = offset + 5;                                          //跨过计数和分段标志位
+
+                typenumber = bytes[offset];
+
+                offset = offset + 1;
+                typelength = bytes[offset];
+
+                offset = offset + 1;
+                int number = typenumber / typelength;                         //数据个数
+
+
+                // Reads TypeNumber entries of typelength bytes each, one after another.
+                for (int i = 0; i < typenumber; i++)
+                {
+                    byte[] data = new byte[typelength];
+                    Array.Copy(bytes, offset, data, 0, typelength);
+                    LogDataType type = new LogDataType(data);
+                    typelist.Add(type);
+
+                    offset = offset + typelength;
+                }
+            }
+            catch (Exception E)
+            {
+                Console.Write(E.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// Appending seven zeros multiplies the seconds by 10^7, giving 100 ns ticks; for example
+        /// "60" becomes 600000000 ticks, which is 60 s. The UTC time is converted to local time
+        /// with the offset at that date, so the result is local.
+        /// </summary>
+        private DateTime GetTime(string timeStamp)
+        {
+            DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            long lTime = long.Parse(timeStamp + "0000000");    
+            TimeSpan toNow = new TimeSpan(lTime);    
+            return dtStart.Add(toNow).ToLocalTime();    
+            
+        }
+    }
+
+    public class LogDataType
+    {
+        private Enum_FunMark funmark;
+        public Enum_FunMark LogMark { get { return funmark; } }
+        private Enum_Unit unit;
+        public Enum_Unit LogUnit { get{return unit;} }
+
+        private float highalarm;
+        public float LogHighAlarm { get { return highalarm; } }
+        private float lowalarm;
+        public float LogLowAlarm { get { return lowalarm; } }
+
+
+        /// <summary>
+        /// Needs at least 10 bytes: mark, unit, then high and low alarm floats at 2 and 6. A
+        /// shorter entry leaves every property at its default.
+        /// </summary>
+        public LogDataType(byte[] bytes)
+        {
+            if (bytes.Length >= 10)
+            {
+                this.funmark = (Enum_FunMark)bytes[0];
+                this.unit = (Enum_Unit)bytes[1];
+                highalarm = BitConverter.ToSingle(bytes, 2);
+                lowalarm = BitConverter.ToSingle(bytes, 6);
+            }
+        }
     }
 }
