@@ -27,7 +27,6 @@ namespace DaldeDor
         /// </summary>
         public static string[] GetSerialPortNames()
       {
-          string[] ports = null;
           List<string> thelist = new List<string>();
 
           int HKEY_LOCAL_MACHINE = unchecked((int)0x80000002);
@@ -92,11 +91,7 @@ namespace DaldeDor
               if (result == ERROR_SUCCESS)
                   RegCloseKey(hKey);
           }
-          if (thelist.Count == 0)
-              ports = new string[] { };
-          else
-              ports = thelist.ToArray();
-          return ports;
+          return thelist.ToArray();
       }
 
     }

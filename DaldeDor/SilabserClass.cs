@@ -24,8 +24,8 @@ namespace DaldeDor
         private List<string> comList;     //能查找到的串口列表
 
         private SerialPort port;          //机箱与实仪监测仪传输用的串口对象
-        private Silabser.SilabserChangedEventHandler silabserChanged; //处理实仪检测仪数据返回的delegate
-        private Silabser.DeviceStatusChangedEventHandler deviceStatusChanged;    //实仪检测仪插入/拔出回调函数
+        private SilabserChangedEventHandler silabserChanged; //处理实仪检测仪数据返回的delegate
+        private DeviceStatusChangedEventHandler deviceStatusChanged;    //实仪检测仪插入/拔出回调函数
 
         /// <summary>
         /// 实仪检测仪数据返回事件
@@ -46,7 +46,7 @@ namespace DaldeDor
                 {
                     origin = handler;
                     handler2 = (SilabserChangedEventHandler)Delegate.Combine(origin, value);
-                    handler = System.Threading.Interlocked.CompareExchange<SilabserChangedEventHandler>(ref silabserChanged, handler2, origin);
+                    handler = Interlocked.CompareExchange<SilabserChangedEventHandler>(ref silabserChanged, handler2, origin);
                 } while (handler != origin);
 
             }
@@ -62,7 +62,7 @@ namespace DaldeDor
                 {
                     origin = handler;
                     handler2 = (SilabserChangedEventHandler)Delegate.Remove(origin, value);
-                    handler = System.Threading.Interlocked.CompareExchange<SilabserChangedEventHandler>(ref silabserChanged, handler2, origin);
+                    handler = Interlocked.CompareExchange<SilabserChangedEventHandler>(ref silabserChanged, handler2, origin);
                 } while (handler != origin);
             }
         }
@@ -83,7 +83,7 @@ namespace DaldeDor
                 {
                     origin = handler;
                     handler2 = (DeviceStatusChangedEventHandler)Delegate.Combine(origin, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DeviceStatusChangedEventHandler>(ref deviceStatusChanged, handler2, origin);
+                    handler = Interlocked.CompareExchange<DeviceStatusChangedEventHandler>(ref deviceStatusChanged, handler2, origin);
                 } while (handler != origin);
             }
             remove
@@ -96,7 +96,7 @@ namespace DaldeDor
                 {
                     origin = handler;
                     handler2 = (DeviceStatusChangedEventHandler)Delegate.Remove(origin, value);
-                    handler = System.Threading.Interlocked.CompareExchange<DeviceStatusChangedEventHandler>(ref deviceStatusChanged, handler2, origin);
+                    handler = Interlocked.CompareExchange<DeviceStatusChangedEventHandler>(ref deviceStatusChanged, handler2, origin);
                 } while (handler != origin);
             }
         }
@@ -107,10 +107,10 @@ namespace DaldeDor
         /// Set Vid and Pid before InitPort runs or a plug event arrives, because both read these
         /// fields when they run.
         /// </summary>
-        private ushort pid = 60000;
+        private ushort pid = 0xEA60;
         private ushort vid = 0x10c4;
         USBMonitor myusb;
-        private Stream basestreeam;
+        private Stream baseStream;
         
         #region 只读属性
 /// <summary>
@@ -164,11 +164,9 @@ namespace DaldeDor
             port = new SerialPort();
             myusb = new USBMonitor();
             EventArrivedEventHandler eventHandler = new EventArrivedEventHandler(USBEventHandler);
-            EventArrivedEventHandler eventHandler1 = new EventArrivedEventHandler(USBEventHandler);
             // One handler serves both the creation and deletion watchers and branches on the event
             // class. The watcher receives a one-second interval.
-            TimeSpan timespan = new TimeSpan(0, 0, 1);
-            myusb.AddUSBEventWatcher(eventHandler, eventHandler1, timespan);
+            myusb.AddUSBEventWatcher(eventHandler, eventHandler, new TimeSpan(0, 0, 1));
             port.BaudRate = 9600;
             port.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
         }
@@ -193,7 +191,7 @@ namespace DaldeDor
                             InitPort();
                             if (deviceStatusChanged != null)
                             {
-                                deviceStatusChanged(Silabser.DeviceStatus.Insert);
+                                deviceStatusChanged(DeviceStatus.Insert);
                             }
                         }
                         catch (Exception ex)
@@ -221,7 +219,7 @@ namespace DaldeDor
                             SafeDisconnect();
                             if (deviceStatusChanged != null)
                             {
-                                deviceStatusChanged(Silabser.DeviceStatus.PullOut);
+                                deviceStatusChanged(DeviceStatus.PullOut);
                             }
                         }
                         catch (Exception ex)
@@ -241,13 +239,13 @@ namespace DaldeDor
             }
         }
         /// <summary>
-        /// The stream overload is used once an open has succeeded, because basestreeam is assigned
+        /// The stream overload is used once an open has succeeded, because baseStream is assigned
         /// only then. isConnect is always cleared.
         /// </summary>
         public void SafeDisconnect()
         {
-            if (basestreeam!= null)
-                myusb.SafeDisconnect(port, basestreeam);
+            if (baseStream!= null)
+                myusb.SafeDisconnect(port, baseStream);
             else
                 myusb.SafeDisconnect(port);
             isConnect = false;
@@ -354,7 +352,7 @@ namespace DaldeDor
                         {
                             port.Open();
                             isConnect = true;
-                            basestreeam = port.BaseStream;
+                            baseStream = port.BaseStream;
                         }
                         catch (Exception e)
                         {
@@ -396,7 +394,7 @@ namespace DaldeDor
                 // actually read, such as 7 bytes giving a 7-element array, so they may keep it.
                 // One device reply can arrive split across several events.
                 byte[] buffer = new byte[1024];
-                int read = port.Read(buffer, 0, 1024);
+                int read = port.Read(buffer, 0, buffer.Length);
                 byte[] data = new byte[read];
                 Array.Copy(buffer, data, read);
                 if (silabserChanged!=null)
@@ -457,29 +455,28 @@ namespace DaldeDor
              List<string> comports = new List<string>();
              try
              {
-                 RegistryKey DeviceRKey = Registry.LocalMachine;
-                 RegistryKey USBSubkey = DeviceRKey.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
-                 string[] vendorkey = USBSubkey.GetSubKeyNames();//usb下的第二级子项
-                 foreach (string key in vendorkey)
+                 RegistryKey enumKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
+                 string[] busKeyNames = enumKey.GetSubKeyNames();//usb下的第二级子项
+                 foreach (string key in busKeyNames)
                  {
-                     RegistryKey PDeviceSunKeyT = USBSubkey.OpenSubKey(key);
+                     RegistryKey busKey = enumKey.OpenSubKey(key);
                      if (key == "USB")
                      {
-                         string[] DeviceKeyClasses = PDeviceSunKeyT.GetSubKeyNames();
-                         foreach (string tempclass in DeviceKeyClasses)
+                         string[] deviceKeyNames = busKey.GetSubKeyNames();
+                         foreach (string deviceKeyName in deviceKeyNames)
                          {
-                             if (_rexEnumDevices.Match(tempclass).Success)    //vid pid匹配
+                             if (_rexEnumDevices.Match(deviceKeyName).Success)    //vid pid匹配
                              {
-                                 RegistryKey TPDeviceSunKeyT = PDeviceSunKeyT.OpenSubKey(tempclass);
-                                 string[] Tss = TPDeviceSunKeyT.GetSubKeyNames();
+                                 RegistryKey deviceKey = busKey.OpenSubKey(deviceKeyName);
+                                 string[] instanceNames = deviceKey.GetSubKeyNames();
 
                                  //设备惟一号，用于和COM口MAP在一起。
-                                 foreach (string l in Tss)
+                                 foreach (string instanceName in instanceNames)
                                  {
-                                     RegistryKey APDeviceSunKeyT = TPDeviceSunKeyT.OpenSubKey(l);
-                                     RegistryKey APDeviceSunKeyT1 = APDeviceSunKeyT.OpenSubKey("Device Parameters");
-                                     if (APDeviceSunKeyT1 != null)
-                                         comports.Add((string)APDeviceSunKeyT1.GetValue("PortName"));
+                                     RegistryKey instanceKey = deviceKey.OpenSubKey(instanceName);
+                                     RegistryKey parametersKey = instanceKey.OpenSubKey("Device Parameters");
+                                     if (parametersKey != null)
+                                         comports.Add((string)parametersKey.GetValue("PortName"));
                                  }
                              }
                          }
