@@ -11,7 +11,7 @@ namespace General_agreement_Analysis
        public event DataChangeDelegate DataChange;
        private int datalength = 4;
        private byte dataStartByte = 0xD5;
-       private byte dataEndByte1 = 0x0D;
+       private byte dataEndByte = 0x0D;
        private List<byte> inputbuffer = new List<byte>();
 
        
@@ -57,8 +57,8 @@ namespace General_agreement_Analysis
                             // high byte first, as in the type-1 branch.
                             datalengthBytes[i] = inputbuffer[5 - i];
                         }
-                        int datalengthint16 = BitConverter.ToInt32(datalengthBytes, 0);
-                        datalength = datalengthint16 + 7;
+                        int datalengthint32 = BitConverter.ToInt32(datalengthBytes, 0);
+                        datalength = datalengthint32 + 7;
                     }
                     else
                     {
@@ -77,7 +77,7 @@ namespace General_agreement_Analysis
                             // If the byte where 0x0D should be is something else, all but that
                             // last byte are dropped. That byte is kept as a possible new start,
                             // and scanning resumes at once.
-                            if (inputbuffer[datalength - 1] != dataEndByte1)     //因为循环的问题导致错误
+                            if (inputbuffer[datalength - 1] != dataEndByte)     //因为循环的问题导致错误
                             {
                                 inputbuffer.RemoveRange(0, datalength - 1);
                                 dataprocessing();

@@ -154,17 +154,17 @@ namespace General_agreement_Analysis
 
                 for (int i = 0; i <= dataCount - 1; i++)
                 {
-                    int tempsardIndex = offset + i * dataSize;
-                    int tempendIndex = tempsardIndex + dataSize;
+                    int startIndex = offset + i * dataSize;
+                    int endIndex = startIndex + dataSize;
                     // Records shorter than 5 bytes cannot hold the float and point byte, and a
                     // record running past the frame stops the loop. Records already added are
                     // kept.
-                    if (dataSize < 5 || tempendIndex > bytes.Length)
+                    if (dataSize < 5 || endIndex > bytes.Length)
                     {
                         break;
                     }
                     byte[] data = new byte[dataSize];
-                    Array.Copy(bytes, tempsardIndex, data, 0, dataSize);
+                    Array.Copy(bytes, startIndex, data, 0, dataSize);
                     MeterAllDataShow meterpack = new MeterAllDataShow(data, cmd);
                     meterDatalist.Add(meterpack);
                 }
@@ -204,8 +204,8 @@ namespace General_agreement_Analysis
                 int offset = 1;   //跨过起始位
 
                 // Start time is a 4-byte count of seconds since 1970, read in host byte order.
-                int strat = BitConverter.ToInt32(bytes, offset);              //UTC时间转字符串；
-                startdate = this.GetTime(strat.ToString());                   //UTC转本地时间
+                int start = BitConverter.ToInt32(bytes, offset);              //UTC时间转字符串；
+                startdate = this.GetTime(start.ToString());                   //UTC转本地时间
                 offset = offset + 4;
 
                 samplingrate = BitConverter.ToInt32(bytes, offset);           //采样率 毫秒

@@ -131,10 +131,10 @@ namespace General_agreement_Analysis
         /// </summary>
         public byte[] GetShutDown(short second)
         {
-            byte[] groupbytes = BitConverter.GetBytes(second);
+            byte[] secondbytes = BitConverter.GetBytes(second);
             byte[] temp = new byte[] { 0xD5, 0x02, 0x00, 0x00, 0x00, 0x03, 0xA7, 0x00, 0x00, 0x0D };
-            temp[7] = groupbytes[0];
-            temp[8] = groupbytes[1];
+            temp[7] = secondbytes[0];
+            temp[8] = secondbytes[1];
 
             return temp;
         }
